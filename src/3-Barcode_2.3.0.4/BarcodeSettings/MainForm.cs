@@ -34,7 +34,7 @@ namespace Alnotor.BS
             string pat = string.Empty;
             string sPathName = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
             if (sPathName != "")
-                pat = Path.GetDirectoryName(sPathName);
+                pat = Path.GetDirectoryName(new Uri(sPathName).LocalPath);
             mainPath = pat;
 
             Log.Initialize(Path.Combine(mainPath, "barcodesettings.log"));
