@@ -116,11 +116,7 @@ namespace Alnotor.BS.Tests
             Ui.Run(() =>
             {
                 MainForm form = Ui.Start();
-                Ui.Edit(form, 2, edit =>
-                {
-                    Ui.Field<CheckBox>(edit, "Enabled").CheckState = CheckState.Unchecked;
-                    Ui.Get<Button>(edit, "okButton").PerformClick();
-                });
+                Ui.Disable(form, 2);
                 Ui.Answer = DialogResult.Yes;
                 form.Menu.MenuItems[0].PerformClick();
                 Assert.Equal(new[] { "Не все настройки были сохранены. Сохранить изменения?" }, Ui.Messages);

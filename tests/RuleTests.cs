@@ -58,11 +58,7 @@ namespace Alnotor.BS.Tests
             Ui.Run(() =>
             {
                 MainForm form = Ui.Start();
-                Ui.Edit(form, 3, edit =>
-                {
-                    Ui.Field<CheckBox>(edit, "Enabled").CheckState = CheckState.Unchecked;
-                    Ui.Get<Button>(edit, "okButton").PerformClick();
-                });
+                Ui.Disable(form, 3);
                 Ui.Get<Button>(form, "saveButton").PerformClick();
                 form.Close();
             });
@@ -139,11 +135,7 @@ namespace Alnotor.BS.Tests
                 Ui.Run(() =>
                 {
                     MainForm form = Ui.Start();
-                    Ui.Edit(form, 1, edit =>
-                    {
-                        Ui.Field<CheckBox>(edit, "Enabled").CheckState = CheckState.Unchecked;
-                        Ui.Get<Button>(edit, "okButton").PerformClick();
-                    });
+                    Ui.Disable(form, 1);
                     Button save = Ui.Get<Button>(form, "saveButton");
                     save.PerformClick();
                     Assert.StartsWith("Ошибка сохранения. ", Ui.Messages[0]);

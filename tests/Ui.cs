@@ -129,6 +129,16 @@ namespace Alnotor.BS.Tests
             return (Decoder)list.Items[index];
         }
 
+        /// <summary>Unchecks Enabled in the decoder's edit dialog and clicks "Ок".</summary>
+        public static Decoder Disable(MainForm form, int index)
+        {
+            return Edit(form, index, edit =>
+            {
+                Field<CheckBox>(edit, "Enabled").CheckState = CheckState.Unchecked;
+                Get<Button>(edit, "okButton").PerformClick();
+            });
+        }
+
         public static void WaitFor(Func<bool> done)
         {
             DateTime deadline = DateTime.Now.AddSeconds(10);
