@@ -121,7 +121,9 @@ namespace Alnotor.BS.Tests
                 form.Menu.MenuItems[0].PerformClick();
                 Assert.Equal(new[] { "Не все настройки были сохранены. Сохранить изменения?" }, Ui.Messages);
                 Assert.True(form.IsDisposed || !form.Visible);
-                Assert.Contains("<Name>EAN8</Name>", File.ReadAllText(Ui.PathOf("barcodesettings.xml")));
+                string xml = File.ReadAllText(Ui.PathOf("barcodesettings.xml"));
+                Assert.Contains("<Name>EAN8</Name>", xml);
+                Assert.Contains("<Enabled>false</Enabled>", xml);
             });
         }
     }

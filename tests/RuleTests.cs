@@ -70,6 +70,7 @@ namespace Alnotor.BS.Tests
         [Fact]
         public void EditDialogBuildsAControlForEachKindOfParameter()
         {
+            Ui.WriteSettings("<BarcodeEncoding><Name>CODE39</Name><Enabled>true</Enabled><Fields>" + Ui.Field("MinimumLength", "int", "150") + "</Fields></BarcodeEncoding>");
             Ui.Run(() =>
             {
                 MainForm form = Ui.Start();
@@ -88,7 +89,7 @@ namespace Alnotor.BS.Tests
                 Ui.Edit(form, 4, edit =>
                 {
                     NumericUpDown length = Ui.Field<NumericUpDown>(edit, "MinimumLength");
-                    Assert.Equal(new[] { 1m, 55m, 2m }, new[] { length.Minimum, length.Maximum, length.Value });
+                    Assert.Equal(new[] { 1m, 150m, 150m }, new[] { length.Minimum, length.Maximum, length.Value });
                     Assert.Equal("Минимальная длина:", Ui.Label(edit, length));
                     Ui.Get<Button>(edit, "cancelButton").PerformClick();
                 });
@@ -116,6 +117,8 @@ namespace Alnotor.BS.Tests
                     Application.DoEvents();
                     stayedOpen = edit.Visible;
                     timeout.Text = "9";
+                    timeout.Focus();
+                    ok.Focus();
                     Ui.Get<Button>(edit, "cancelButton").PerformClick();
                 });
                 Assert.Equal(new[] { "Неверное значение!" }, Ui.Messages);

@@ -83,6 +83,10 @@ namespace Alnotor.BS {
                 minvalue = (decimal)attr.min;
                 maxvalue = (decimal)attr.max;
             }
+            if (value != null) {
+                minvalue = Math.Min(minvalue, Convertion.ToDecimal(value));
+                maxvalue = Math.Max(maxvalue, Convertion.ToDecimal(value));
+            }
             nud.Minimum = minvalue;
             nud.Maximum = maxvalue;
             if (value == null) nud.Value = minvalue;
@@ -198,7 +202,7 @@ namespace Alnotor.BS {
             PropertyRangeAttribute attr = GetRange(pi);
             if (attr == null) return true;
             try {
-                int v = (int)value;
+                decimal v = Convertion.ToDecimal(value);
                 if (v >= attr.min && v <= attr.max) return true;
             } catch {
             }

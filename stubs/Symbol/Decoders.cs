@@ -69,14 +69,14 @@ namespace Symbol.Barcode
     public class Decoders
     {
         private DecoderAPI _ean13 = new DecoderAPI("EAN-13", true);
-        private DecoderAPI _ean8 = new DecoderAPI("EAN-8", true);
+        private DecoderParamsAPI _ean8 = new DecoderParamsAPI("EAN-8", true);
         private DecoderAPI _upca = new DecoderAPI("UPC-A", true);
         private Code39Decoder _code39 = new Code39Decoder();
         private DecoderAPI _code128 = new DecoderAPI("Code 128", true);
         private DecoderAPI _i2of5 = new DecoderAPI("Interleaved 2 of 5", false);
 
         public DecoderAPI EAN13 { get { return _ean13; } }
-        public DecoderAPI EAN8 { get { return _ean8; } }
+        public DecoderParamsAPI EAN8 { get { return _ean8; } }
         public DecoderAPI UPCA { get { return _upca; } }
         public Code39Decoder CODE39 { get { return _code39; } }
         public DecoderAPI CODE128 { get { return _code128; } }
@@ -114,6 +114,7 @@ namespace Symbol.Barcode
         }
 
         [PropertyName("Ожидание дополнения, с")]
+        [PropertyRange(0, 10)]
         public float SupplementalTimeout
         {
             get { return _supplementalTimeout; }

@@ -196,7 +196,7 @@ namespace Alnotor.BS
 
             enc = new Alnotor.Warehouse.Compact.BarcodeEncoding();
             enc.Name = decoder.Id;
-            if (decoder.API is DecoderAPI)
+            if (decoder.API is DecoderParamsAPI)
                 enc.Enabled = (decoder.API as DecoderParamsAPI).Enabled;
             else
                 enc.Enabled = true;
