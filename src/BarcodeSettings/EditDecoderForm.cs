@@ -80,8 +80,8 @@ namespace Alnotor.BS {
             decimal maxvalue = 100;
             PropertyRangeAttribute attr = GetRange(pi);
             if (attr != null) {
-                minvalue = (decimal)attr.min;
-                maxvalue = (decimal)attr.max;
+                minvalue = attr.min;
+                maxvalue = attr.max;
             }
             if (value != null) {
                 minvalue = Math.Min(minvalue, Convertion.ToDecimal(value));
@@ -91,7 +91,7 @@ namespace Alnotor.BS {
             nud.Maximum = maxvalue;
             if (value == null) nud.Value = minvalue;
             else
-                nud.Value = (decimal)Convertion.ToDecimal(value);
+                nud.Value = Convertion.ToDecimal(value);
             nud.Increment = 1;
             nud.Location = new System.Drawing.Point(2, currentHeight);
             nud.Width = editPanel.Width - 24;
@@ -107,7 +107,7 @@ namespace Alnotor.BS {
 
         private static string[] GetNames(Type enumType)
         {
-            if (enumType.BaseType == Type.GetType("System.Enum"))
+            if (enumType.BaseType == typeof(System.Enum))
             {
                 FieldInfo[] fields = enumType.GetFields(BindingFlags.Public | BindingFlags.Static);
                 string[] names = new string[fields.Length];
@@ -213,8 +213,7 @@ namespace Alnotor.BS {
         private PropertyRangeAttribute GetRange(PropertyInfo pi) {
             object[] atts = pi.GetCustomAttributes(typeof(PropertyRangeAttribute), true);
             if (atts == null || atts.Length == 0) return null;
-            PropertyRangeAttribute attr = atts[0] as PropertyRangeAttribute;
-            return attr;
+            return atts[0] as PropertyRangeAttribute;
         }
 
         void tb_TextChanged(object sender, EventArgs e) {

@@ -31,11 +31,9 @@ namespace Alnotor.BS
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            string pat = string.Empty;
             string sPathName = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
             if (sPathName != "")
-                pat = Path.GetDirectoryName(new Uri(sPathName).LocalPath);
-            mainPath = pat;
+                mainPath = Path.GetDirectoryName(new Uri(sPathName).LocalPath);
 
             Log.Initialize(Path.Combine(mainPath, "barcodesettings.log"));
             
@@ -71,8 +69,7 @@ namespace Alnotor.BS
 
         private void reader_ReadNotify(object sender, System.EventArgs e)
         {
-            ReaderData myData;
-            myData = reader.GetNextReaderData();
+            ReaderData myData = reader.GetNextReaderData();
             if ((myData.Result != Symbol.Results.SUCCESS) || (!myData.IsText))
                 return;
 
@@ -81,9 +78,7 @@ namespace Alnotor.BS
 
         private void HandleData(ReaderData TheReaderData)
         {
-            string str = "";
-
-            str = TheReaderData.Text + " - " + TheReaderData.Type.ToString();
+            string str = TheReaderData.Text + " - " + TheReaderData.Type.ToString();
 
             MessageBox.Show(str);
 
@@ -135,8 +130,7 @@ namespace Alnotor.BS
 
         private void editButton_Click(object sender, EventArgs e)
         {
-            bool result = Edit();
-            if (result)
+            if (Edit())
             {
                 notSaved = true;
                 CheckInterface();
@@ -270,7 +264,6 @@ namespace Alnotor.BS
                 {
                     serializer = new XmlSerializer();
                     serializer.TypeProvider.AddAssembly(typeof(Alnotor.Warehouse.Compact.BarcodeSettings).Assembly);
-                    return serializer;
                 }
                 return serializer;
             }
@@ -411,8 +404,7 @@ namespace Alnotor.BS
                 DialogResult res = MessageBox.Show("Не все настройки были сохранены. Сохранить изменения?", this.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
                 if (res == DialogResult.Yes)
                 {
-                    bool mr = SaveSettings();
-                    if (!mr)
+                    if (!SaveSettings())
                     {
                         e.Cancel = true;
                         return;
@@ -431,8 +423,7 @@ namespace Alnotor.BS
         {
             if (e.KeyCode == Keys.Return)
             {
-                bool res = Edit();
-                if (res)
+                if (Edit())
                 {
                     notSaved = true;
                     CheckInterface();
