@@ -45,9 +45,9 @@ namespace Alnotor.BS {
         private void Fill() {
             System.Type type = decoder.API.GetType();
             //Enabled
-            PropertyInfo propN = type.GetProperty("Enabled");
-            if (propN != null)
-                CreateCheckBox(propN);
+            PropertyInfo propEnabled = type.GetProperty("Enabled");
+            if (propEnabled != null)
+                CreateCheckBox(propEnabled);
             currentHeight += 8;
             //All Properties
             PropertyInfo[] pis = type.GetProperties();
@@ -96,12 +96,12 @@ namespace Alnotor.BS {
             nud.Location = new System.Drawing.Point(2, currentHeight);
             nud.Width = editPanel.Width - 24;
             nud.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            nud.ValueChanged += new EventHandler(tb_ValueChanged);
+            nud.ValueChanged += new EventHandler(nud_ValueChanged);
             editPanel.Controls.Add(nud);
             currentHeight += 2 + nud.Height;
         }
 
-        void tb_ValueChanged(object sender, EventArgs e) {
+        void nud_ValueChanged(object sender, EventArgs e) {
             modified = true;
         }
 

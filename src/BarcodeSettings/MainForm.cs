@@ -31,9 +31,9 @@ namespace Alnotor.BS
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            string sPathName = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
-            if (sPathName != "")
-                mainPath = Path.GetDirectoryName(new Uri(sPathName).LocalPath);
+            string codeBase = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
+            if (codeBase != "")
+                mainPath = Path.GetDirectoryName(new Uri(codeBase).LocalPath);
 
             Log.Initialize(Path.Combine(mainPath, "barcodesettings.log"));
             
